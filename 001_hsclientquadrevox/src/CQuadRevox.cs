@@ -500,6 +500,7 @@ namespace hs_client_quad_revox
                 myRevox.dlgChangeJogMode = ChangeJogMode;
                 myRevox.dlgLogInfo = LogInfo;
                 myRevox.dlgLogError = LogError;
+                myRevox.dlgReconnected = RefreshRevox;
                 // The update timer stays off until show() connects, so no display callbacks arrive
                 // while the control is hidden.
                 myRevox.EnableTimer(false);
