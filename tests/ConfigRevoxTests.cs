@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using de.oblavio_ha.config_framework;
@@ -60,6 +61,20 @@ namespace tests
 				Assert.Equal("1", plugin.Port);
 				Assert.True(plugin.Inverse);
 			}
+		}
+
+		[Fact]
+		public void RestOfThePluginSurfaceHasNoChildrenAndNoDrop()
+		{
+			CConfigRevox plugin = new CConfigRevox();
+			List<CPluginErrorItem> errors = new List<CPluginErrorItem>();
+
+			Assert.Null(plugin.GetChilds());
+			Assert.Null(plugin.CreateChild());
+			Assert.False(plugin.CanAddChilds() || plugin.CanDeleteChilds() || plugin.CanMoveChilds());
+			Assert.True(plugin.Validate(ref errors));
+			Assert.False(plugin.CanDrop(default(DragDropDestination), null, 0));
+			Assert.Null(plugin.DropOverList(null));
 		}
 	}
 }
