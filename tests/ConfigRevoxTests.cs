@@ -54,8 +54,8 @@ namespace tests
 			Assert.Null(plugin.Port);
 			Assert.False(plugin.Inverse);
 
-			// A self-closing root, unreadable data and no data keep what was there.
-			foreach (string xml in new[] { "<project/>", "not xml", null }) {
+			// A self-closing root, unreadable or cut-off data and no data keep what was there.
+			foreach (string xml in new[] { "<project/>", "not xml", "<project><settings ipaddress=\"1.2.3.4\" port=\"9\"/>", null }) {
 				plugin = load(xml);
 				Assert.Equal("10.0.0.9", plugin.IPAddress);
 				Assert.Equal("1", plugin.Port);

@@ -55,6 +55,9 @@ namespace plugin_revox
 		public void LoadFromArray(byte[] _data)
 		{
 			if(_data != null) {
+				// Data that fails to parse partway through must not leave the settings half loaded.
+				string oldIPAddress = myIPAddress, oldPort = myPort;
+				bool oldInverse = myInverse;
 				try {
 					XmlReader xmlReader = XmlReader.Create(new MemoryStream(_data));
 					xmlReader.MoveToContent();
@@ -88,7 +91,12 @@ namespace plugin_revox
 					}
 					xmlReader.Close();
 				}
-				catch {}
+				catch (Exception ex) {
+					Console.WriteLine("LoadFromArray() " + ex.Message);
+					myIPAddress = oldIPAddress;
+					myPort = oldPort;
+					myInverse = oldInverse;
+				}
 			}
 		}
 		
