@@ -1421,10 +1421,10 @@ namespace hs_client_quad_revox
 
                 // Left is enabled for every room index including 0, because stepping back from 0
                 // leads to -1, the overview.
-                myRoomSelect._leftActive = myAktRoom > -1 ? true : false;
+                myRoomSelect._leftActive = myAktRoom > -1;
                 // Right stays enabled even on the last room, because stepping forward leads to the
                 // overview index equal to Count.
-                myRoomSelect._rightActive = myAktRoom < myRevox.RoomList.Count ? true : false;
+                myRoomSelect._rightActive = myAktRoom < myRevox.RoomList.Count;
             }
             catch (Exception ex)
             {
@@ -1432,7 +1432,7 @@ namespace hs_client_quad_revox
             }
         }
 
-        private delegate void dlgDisplayChangeJog(bool _visible);
+        private delegate void dlgDisplayChangeJog(bool _jog);
 
         private delegate void dlgDisplayVisible(bool _visible);
 
@@ -1489,7 +1489,7 @@ namespace hs_client_quad_revox
         /// <summary>
         /// Wandelt einen Bitmap in eine BitmapSource
         /// </summary>
-        /// <param name="_source"></param>
+        /// <param name="source"></param>
         /// <returns></returns>
         public static BitmapSource ConvertDrawingBitmapToBitmapSource(System.Drawing.Bitmap source)
         {
